@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Element tag that pairs a UI object with a GamePanelElementEnum value.
+/// </summary>
+public class GamePanelElement : MyElement<GamePanelElementEnum> { }
