@@ -25,7 +25,7 @@ public class BunkerSpawner : MonoBehaviour
 
     public void SpawnSpaceman(SpacemanStageAttributes spacemanAttribute)
     {
-        GameObject prefab = spacemanAttribute.spacemanType == SpacemanType.SPACEMAN ? Prefabs.Spaceman : Prefabs.Earthman;
+        GameObject prefab = spacemanAttribute.spacemanType == SpacemanType.Spaceman ? Prefabs.Spaceman : Prefabs.Earthman;
         // Figures face the spawn point's forward direction.
         GameObject g = (GameObject)GameObject.Instantiate(prefab, spawnPosition.position, Quaternion.LookRotation(spawnPosition.forward));
 		SpacemanAI spaceman = g.GetComponent<SpacemanAI>();

@@ -472,6 +472,7 @@ public class GameController : Singleton<GameController>
         controlTowers.Clear();
         fighterPlaneBullets.Clear();
         powerups.Clear();
+        miscObjects.Clear();
     }
 
     void LoadStageObjectives(List<StageObjectives> stageObjectives)

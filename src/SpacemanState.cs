@@ -16,5 +16,6 @@ public enum SpacemanState {
 	Alerted,
     BeingDumb,
 	AlertingOthers,
-    AlertedFromSpaceman
+    AlertedFromSpaceman,
+    None
 }

@@ -162,7 +162,7 @@ public class StageEndedPanel : MyPanel<StageEndedPanelElement, StageEndedPanelEl
         {
             // Unknown has no row in the objectives list, so indexing it would throw
             // KeyNotFoundException.
-            if (type != StageObjectiveType.Unknown)
+            if (type != StageObjectiveType.None)
             {
                 objectiveGos[type].SetActive(false);
             }

@@ -1,0 +1,29 @@
+using UnityEngine;
+using System;
+
+/// <summary>
+/// Top-level shape of Resources/Levels.json; JsonUtility cannot read a bare array.
+/// </summary>
+[Serializable]
+public class LevelDataCollection {
+	public LevelData[] levels;
+}
+
+/// <summary>
+/// Holds the stage data of every level, read once in Awake from Resources/Levels.json. Indexed
+/// [level].stageData[stage], both zero-based.
+/// </summary>
+public class LevelController : Singleton<LevelController> {
+
+	public LevelData[] Levels { get; private set; }
+
+	void Awake() {
+		TextAsset levelsFile = Resources.Load<TextAsset>("Levels");
+		if (levelsFile == null) {
+			Debug.Log("LevelController: Resources/Levels.json is missing");
+			Levels = new LevelData[0];
+			return;
+		}
+		Levels = JsonUtility.FromJson<LevelDataCollection>(levelsFile.text).levels;
+	}
+}
