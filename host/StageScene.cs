@@ -40,7 +40,8 @@ static class StageScene
     /// <summary>
     /// A bunker behind the stage. Figures spawn at SpawnPosition (z 2, facing the camera), walk out
     /// to z -3 and beyond; coming home they go to z -3 (5 in front of it) and in. The door's trigger
-    /// spans z -1..3 in front of the door, so a figure inside or in the doorway opens it.
+    /// spans the doorway, z -1..1.5, and stops short of SpawnPosition, where a figure that goes home
+    /// is destroyed (no trigger exit comes for it then), so the door closes after it.
     /// </summary>
     static void Bunker(float x)
     {
@@ -54,8 +55,8 @@ static class StageScene
         GameObject door = Node("Bunker_Door", bunker.transform, 0f, 0f, -2f);
         door.AddComponent<Animation>();
         Paint(door, new Color(0.35f, 0.35f, 0.35f));
-        GameObject trigger = Node("DoorTrigger", door.transform, 0f, 1f, -1f);
-        Box(trigger, Vector3.zero, new Vector3(3f, 2f, 4f), true);
+        GameObject trigger = Node("DoorTrigger", door.transform, 0f, 1f, -1.75f);
+        Box(trigger, Vector3.zero, new Vector3(3f, 2f, 2.5f), true);
         trigger.AddComponent<BunkerDoorTrigger>().findUnderSameParent = false;
     }
 

@@ -16,13 +16,14 @@ public class Bullet : MonoBehaviour
     private Coroutine coroutine_remove;
 
     /// <summary>
-    /// Fighter plane setup; aaLaser is left as it was, so a pooled bullet last used by a gun would
-    /// still report to that gun.
+    /// Fighter plane setup; aaLaser is cleared, so a pooled bullet last used by a gun reports to the
+    /// GameController.
     /// </summary>
     public void Setup(float damage, float speed)
     {
         this.myTransform = this.transform;
         this.damage = damage;
+        this.aaLaser = null;
         this.fighterPlaneSpeed = speed;
         if (this.coroutine_remove != null)
         {

@@ -277,6 +277,11 @@ public class GameController : Singleton<GameController>
         {
             powerups[i].StoppedGettingBeamed();
         }
+
+        for (int i = 0; i < miscObjects.Count; i++)
+        {
+            miscObjects[i].StoppedGettingBeamed();
+        }
     }
 
     public void LostStage()
@@ -637,13 +642,27 @@ public class GameController : Singleton<GameController>
         spacemanAis.Clear();
     }
 
+    /// <summary>
+    /// Hands back the pooled sounds that it borrowed, as SkyObject.Remove does, so that the pool
+    /// keeps them when it goes.
+    /// </summary>
+    void DestroySkyObject(SkyObject skyObject)
+    {
+        foreach (AudioSource source in skyObject.GetComponentsInChildren<AudioSource>())
+        {
+            source.Stop();
+            SoundManager.instance.SetAudioSourceParent(source);
+        }
+        Destroy(skyObject.gameObject);
+    }
+
     void RemoveSkyObjects()
     {
         foreach (SkyObject so in skyObjects)
         {
             if (so != null)
             {
-                Destroy(so.gameObject);
+                DestroySkyObject(so);
             }
         }
         skyObjects.Clear();
@@ -655,7 +674,7 @@ public class GameController : Singleton<GameController>
         {
             if (fp != null)
             {
-                Destroy(fp.gameObject);
+                DestroySkyObject(fp);
             }
         }
         fighterPlanes.Clear();
@@ -667,7 +686,7 @@ public class GameController : Singleton<GameController>
         {
             if (rfs != null)
             {
-                Destroy(rfs.gameObject);
+                DestroySkyObject(rfs);
             }
         }
         rocketsFromSky.Clear();

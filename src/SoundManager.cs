@@ -78,6 +78,7 @@ public class SoundManager : Singleton<SoundManager> {
 		this.ExecuteAfter (0.05f, () => {
 			if (audioLevelTheme == null) {
 				audioLevelTheme = this.Attach3DAudioSource (gameObject, GetCorrectLevelThemeClip (world));
+				audioLevelTheme.loop = true;
 			} 
 			
 			if (audioLevelTheme.isPlaying) {
@@ -133,12 +134,7 @@ public class SoundManager : Singleton<SoundManager> {
 		}
 	}
 	
-	/// <summary>
-	/// In test-level mode no listener is found, no toggle callbacks are hooked and the menu theme
-	/// is not created; the effect pool is still built.
-	/// </summary>
 	void Awake () {
-		if (!Singleton<GameController>.instance.useTestLevels) {
 			audioListener = transform.FindChild ("AudioListener").GetComponent<AudioListener> ();
 
 			Singleton<LocalSettings>.instance.AssignMusicToggleAction (OnMusicToggled);
@@ -149,7 +145,6 @@ public class SoundManager : Singleton<SoundManager> {
 				audioTheme.loop = true;
 			}
 			audioTheme.volume = Singleton<LocalSettings>.instance.musicOn ? 0.35f : 0f;
-		}
 
 
 		// Must run before any Play2D or Play3D call, because those only play clips that already
@@ -417,8 +412,9 @@ public class SoundManager : Singleton<SoundManager> {
 		// Make a new source here, add it dynamically
 
 		Debug.Log ("Added new audio source becuase it ran out of instances: " + clipName);
-		// The extra 3D object is not parented to this manager, unlike the pooled ones.
+		// Parented to this manager like the pooled ones, so it outlives a stage load while in the pool.
 		var temp = new GameObject ();
+		temp.transform.SetParent (transform);
 		temp.transform.position = position;
 		var newSource = temp.AddComponent<AudioSource> ();
 		newSource.volume = volume;

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Values run 0 to 11 in order, and only appending a new state keeps the existing values.
+/// Values run 0 to 12 in order, and only appending a new state keeps the existing values.
 /// </summary>
 public enum SpacemanState {
 

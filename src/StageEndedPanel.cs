@@ -73,10 +73,10 @@ public class StageEndedPanel : MyPanel<StageEndedPanelElement, StageEndedPanelEl
         this.backToMenuButton.gameObject.SetActive(false);
         this.replayButton.gameObject.SetActive(false);
         this.nextStageButton.gameObject.SetActive(false);
+        toBeContinuedImage.gameObject.SetActive(false);
 
         int starLevel = 0;
-        // Read before PassedStage records this run, so the next-world check uses the level's stars
-        // from before this result.
+        // Read again after PassedStage records a win, so the next-world check counts this result.
         int totalNumberOfStars = Singleton<LocalSettings>.instance.progressData.GetTotalLevelStars(currentLevel);
         if (isAlive && stageObjectives.HasCompletedObjectives())
         {
@@ -110,10 +110,13 @@ public class StageEndedPanel : MyPanel<StageEndedPanelElement, StageEndedPanelEl
             statusTitle.SetNativeSize();
 
             starLevel = stageObjectives.GetStarLevelBasedOnObjectives();
-            // Stages before the last of the level lead to the next stage; the last stage leads to
-            // the next world only with enough stars, otherwise the button keeps its earlier
-            // handler.
-            if (currentStage < GameController.NUMBER_OF_STAGES_PER_LEVEL - 1)
+            // Records the result only on a win; failures save nothing.
+            Singleton<GameController>.instance.PassedStage(starLevel);
+            totalNumberOfStars = Singleton<LocalSettings>.instance.progressData.GetTotalLevelStars(currentLevel);
+            // Stages before the last of the level, and the last level's last stage ("to be
+            // continued"), lead to the next stage; the last stage of other levels leads to the next
+            // world only with enough stars, otherwise the button keeps its earlier handler.
+            if (currentStage < GameController.NUMBER_OF_STAGES_PER_LEVEL - 1 || currentLevel == GameController.NUMBER_OF_LEVELS - 1)
             {                
                 nextStageButton.ClearAllEvents();
                 nextStageButton.AddEvent(NextStageClicked);
@@ -123,9 +126,6 @@ public class StageEndedPanel : MyPanel<StageEndedPanelElement, StageEndedPanelEl
                 nextStageButton.ClearAllEvents();
                 nextStageButton.AddEvent(NextWorldClicked);
             }
-            
-            // Records the result only on a win; failures save nothing.
-            Singleton<GameController>.instance.PassedStage(starLevel);
         }
         else
         {
@@ -160,7 +160,7 @@ public class StageEndedPanel : MyPanel<StageEndedPanelElement, StageEndedPanelEl
 
         foreach (StageObjectiveType type in objectives)
         {
-            // Unknown has no row in the objectives list, so indexing it would throw
+            // None has no row in the objectives list, so indexing it would throw
             // KeyNotFoundException.
             if (type != StageObjectiveType.None)
             {

@@ -38,13 +38,14 @@ public abstract class GameTest : IDisposable
         return output.ToString();
     }
 
-    /// <summary>Launch, open the level select and start a stage, choosing tilt controls the first time.</summary>
-    protected void PlayStage(string stageButton = "Stage1")
+    /// <summary>Launch, open the level select and start a stage, choosing the controls the first time.</summary>
+    protected void PlayStage(string stageButton = "Stage1", string controls = "B_TILT")
     {
-        Run("click B_START", "click " + stageButton);
-        if (!LocalSettings.instance.hasShownControlSelection || UI.instance.GetPanel<ChooseControlsPanel>().gameObject.activeSelf)
+        // The stage takes about 4.7 s to load.
+        Run("click B_START", "click " + stageButton, "wait 5");
+        if (Shown<ChooseControlsPanel>())
         {
-            Run("click B_TILT");
+            Run("click " + controls);
         }
         // The objectives' countdown, then the saucer hovers in.
         Run("wait 7");
