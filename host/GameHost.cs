@@ -232,47 +232,17 @@ public static class GameHost
             case "touch":
             {
                 Args(words, 2, 3, "touch X Y [SECONDS]");
-                float x = Number(words[1]);
-                float y = Number(words[2]);
-                int frames = words.Length > 3 ? Frames(Seconds(words[3])) : 0;
-                Vector2 position = new Vector2(x, y);
-                EngineHost.SetTouches(MakeTouch(position, TouchPhase.Began));
-                EngineHost.RunFrames(1);
-                if (frames > 0)
-                {
-                    EngineHost.SetTouches(MakeTouch(position, TouchPhase.Stationary));
-                    EngineHost.RunFrames(frames);
-                }
-                EngineHost.SetTouches(MakeTouch(position, TouchPhase.Ended));
-                EngineHost.RunFrames(1);
-                EngineHost.SetTouches();
+                Vector2 position = new Vector2(Number(words[1]), Number(words[2]));
+                TouchScreen(position, position, words.Length > 3 ? Frames(Seconds(words[3])) : 0);
                 break;
             }
 
             case "drag":
-            {
-                // A touch that moves: Began at X,Y, Moved to X2,Y2 the next frame, Stationary
-                // there for SECONDS, then Ended (the thumb stick follows a moving touch).
+                // The thumb stick follows a moving touch.
                 Args(words, 4, 5, "drag X Y X2 Y2 [SECONDS]");
-                Vector2 from = new Vector2(Number(words[1]), Number(words[2]));
-                Vector2 to = new Vector2(Number(words[3]), Number(words[4]));
-                int frames = words.Length > 5 ? Frames(Seconds(words[5])) : 0;
-                EngineHost.SetTouches(MakeTouch(from, TouchPhase.Began));
-                EngineHost.RunFrames(1);
-                Touch moved = MakeTouch(to, TouchPhase.Moved);
-                moved.deltaPosition = to - from;
-                EngineHost.SetTouches(moved);
-                EngineHost.RunFrames(1);
-                if (frames > 0)
-                {
-                    EngineHost.SetTouches(MakeTouch(to, TouchPhase.Stationary));
-                    EngineHost.RunFrames(frames);
-                }
-                EngineHost.SetTouches(MakeTouch(to, TouchPhase.Ended));
-                EngineHost.RunFrames(1);
-                EngineHost.SetTouches();
+                TouchScreen(new Vector2(Number(words[1]), Number(words[2])), new Vector2(Number(words[3]), Number(words[4])),
+                    words.Length > 5 ? Frames(Seconds(words[5])) : 0);
                 break;
-            }
 
             case "tilt":
                 Args(words, 2, 2, "tilt X Y");
@@ -354,6 +324,31 @@ public static class GameHost
             case "space": return KeyCode.Space;
         }
         throw new CommandException("unknown key '" + word + "' (A, D, W, S, Space)");
+    }
+
+    /// <summary>
+    /// One finger: Began at from, Moved to to in the next frame (when it differs), Stationary there
+    /// for that many frames, then Ended, then no touch.
+    /// </summary>
+    static void TouchScreen(Vector2 from, Vector2 to, int frames)
+    {
+        EngineHost.SetTouches(MakeTouch(from, TouchPhase.Began));
+        EngineHost.RunFrames(1);
+        if (to != from)
+        {
+            Touch moved = MakeTouch(to, TouchPhase.Moved);
+            moved.deltaPosition = to - from;
+            EngineHost.SetTouches(moved);
+            EngineHost.RunFrames(1);
+        }
+        if (frames > 0)
+        {
+            EngineHost.SetTouches(MakeTouch(to, TouchPhase.Stationary));
+            EngineHost.RunFrames(frames);
+        }
+        EngineHost.SetTouches(MakeTouch(to, TouchPhase.Ended));
+        EngineHost.RunFrames(1);
+        EngineHost.SetTouches();
     }
 
     static Touch MakeTouch(Vector2 position, TouchPhase phase)

@@ -108,8 +108,6 @@ static class StageScene
         spin.speed = 6f;
         spin.axis = Vector3.up;
         spin.clockwise = true;
-        Node("RocketLaunchPosition_Left", tower.transform, -2f, 6f, 0f);
-        Node("RocketLaunchPosition_Right", tower.transform, 2f, 6f, 0f);
     }
 
     /// <summary>A beamable misc object lying on the ground in front of the bunkers.</summary>

@@ -46,43 +46,29 @@ public static class Extensions {
 	/// SoundManager, so it outlives the caller's object being hidden.
 	/// </summary>
 	public static Coroutine VolumeFade(this AudioSource source, float from, float to, float seconds) {
-		return Singleton<SoundManager>.instance.StartCoroutine(VolumeFadeCo(source, from, to, seconds));
-	}
-
-	private static IEnumerator VolumeFadeCo(AudioSource source, float from, float to, float seconds) {
-		float elapsed = 0f;
-		source.volume = from;
-		while (elapsed < seconds) {
-			yield return null;
-			// Stops quietly if the source was destroyed during the fade.
-			if (source == null) {
-				yield break;
-			}
-			elapsed += Time.deltaTime;
-			source.volume = Mathf.Lerp(from, to, elapsed / seconds);
-		}
-		source.volume = to;
+		return Singleton<SoundManager>.instance.StartCoroutine(LerpCo(source, value => source.volume = value, from, to, seconds));
 	}
 
 	/// <summary>
 	/// Moves the pitch from one value to the other over the seconds given, on the SoundManager.
 	/// </summary>
 	public static Coroutine PitchShift(this AudioSource source, float from, float to, float seconds) {
-		return Singleton<SoundManager>.instance.StartCoroutine(PitchShiftCo(source, from, to, seconds));
+		return Singleton<SoundManager>.instance.StartCoroutine(LerpCo(source, value => source.pitch = value, from, to, seconds));
 	}
 
-	private static IEnumerator PitchShiftCo(AudioSource source, float from, float to, float seconds) {
+	private static IEnumerator LerpCo(AudioSource source, Action<float> set, float from, float to, float seconds) {
 		float elapsed = 0f;
-		source.pitch = from;
+		set(from);
 		while (elapsed < seconds) {
 			yield return null;
+			// Stops quietly if the source was destroyed meanwhile.
 			if (source == null) {
 				yield break;
 			}
 			elapsed += Time.deltaTime;
-			source.pitch = Mathf.Lerp(from, to, elapsed / seconds);
+			set(Mathf.Lerp(from, to, elapsed / seconds));
 		}
-		source.pitch = to;
+		set(to);
 	}
 
 	/// <summary>

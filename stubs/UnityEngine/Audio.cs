@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine;
 
-public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
+public enum AudioRolloffMode { Logarithmic = 0, Linear = 1 }
 
 public sealed class AudioClip : Object
 {
@@ -22,7 +22,6 @@ public class AudioSource : Behaviour
     public float volume { get { return m_volume; } set { m_volume = Mathf.Clamp01(value); } }
     public float pitch { get; set; } = 1f;
     public bool loop { get; set; }
-    public bool mute { get; set; }
     public bool playOnAwake { get; set; } = true;
     public float spatialBlend { get; set; }
     public int priority { get; set; } = 128;
@@ -42,11 +41,6 @@ public class AudioSource : Behaviour
     {
         if (m_paused) { UnPause(); return; }
         Begin(clip, 0);
-    }
-    public void PlayOneShot(AudioClip c) { PlayOneShot(c, 1f); }
-    public void PlayOneShot(AudioClip c, float volumeScale)
-    {
-        if (c != null) Begin(c, m_playing ? Math.Max(m_length - m_elapsed, c.length) : c.length);
     }
 
     void Begin(AudioClip c, double length)

@@ -132,9 +132,6 @@ namespace UnityEngine
             World.Compact();
         }
 
-        /// <summary>RunFrames(seconds * 60, rounded), unscaled seconds.</summary>
-        public static void RunSeconds(float seconds) { RunFrames((int)Math.Round(seconds * 60.0)); }
-
         /// <summary>Holds or lets go of a key; a key that becomes held is GetKeyDown in the next frame only.</summary>
         public static void SetKey(KeyCode key, bool held)
         {

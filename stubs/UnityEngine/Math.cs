@@ -25,7 +25,6 @@ public struct Vector2
     public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
     public static Vector2 operator -(Vector2 a) { return new Vector2(-a.x, -a.y); }
     public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-    public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
     public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
     public static bool operator ==(Vector2 a, Vector2 b) { return (a - b).sqrMagnitude < 9.99999944E-11f; }
     public static bool operator !=(Vector2 a, Vector2 b) { return !(a == b); }
@@ -41,7 +40,6 @@ public struct Vector3
 {
     public float x, y, z;
     public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-    public Vector3(float x, float y) { this.x = x; this.y = y; z = 0; }
 
     public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
     public static Vector3 one { get { return new Vector3(1, 1, 1); } }
@@ -81,9 +79,7 @@ public struct Vector3
 
     public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
     public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-    public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
     public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-    public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
     public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
     public static bool operator ==(Vector3 a, Vector3 b) { return (a - b).sqrMagnitude < 9.99999944E-11f; }
     public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
@@ -270,13 +266,9 @@ public static class Mathf
     public const float Rad2Deg = 180f / PI;
 
     public static float Abs(float f) { return Math.Abs(f); }
-    public static int Abs(int i) { return Math.Abs(i); }
-    public static float Min(float a, float b) { return a < b ? a : b; }
-    public static int Min(int a, int b) { return a < b ? a : b; }
     public static float Max(float a, float b) { return a > b ? a : b; }
     public static int Max(int a, int b) { return a > b ? a : b; }
     public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
-    public static int Clamp(int v, int min, int max) { return v < min ? min : v > max ? max : v; }
     public static float Clamp01(float v) { return v < 0f ? 0f : v > 1f ? 1f : v; }
     public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
     public static float Sin(float f) { return (float)Math.Sin(f); }
@@ -308,10 +300,8 @@ public struct Color
     public static Color white { get { return new Color(1, 1, 1, 1); } }
     public static Color black { get { return new Color(0, 0, 0, 1); } }
     public static Color red { get { return new Color(1, 0, 0, 1); } }
-    public static Color green { get { return new Color(0, 1, 0, 1); } }
     public static Color blue { get { return new Color(0, 0, 1, 1); } }
     public static Color yellow { get { return new Color(1, 0.921568632f, 0.0156862754f, 1); } }
-    public static Color cyan { get { return new Color(0, 1, 1, 1); } }
 
     public static bool operator ==(Color x, Color y)
     {
@@ -328,8 +318,6 @@ public struct Color
 public struct Matrix4x4
 {
     public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
-
-    public static Matrix4x4 identity { get { return From(new float[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 }); } }
 
     float[] Rows() { return new[] { m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33 }; }
     static Matrix4x4 From(float[] a)
@@ -360,10 +348,6 @@ public struct Matrix4x4
     {
         return new Vector3(m00 * p.x + m01 * p.y + m02 * p.z + m03, m10 * p.x + m11 * p.y + m12 * p.z + m13, m20 * p.x + m21 * p.y + m22 * p.z + m23);
     }
-    public Vector3 MultiplyVector(Vector3 v)
-    {
-        return new Vector3(m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
-    }
 }
 
 public struct Bounds
@@ -372,8 +356,7 @@ public struct Bounds
     Vector3 ext;
     public Bounds(Vector3 center, Vector3 size) { this.center = center; ext = size * 0.5f; }
 
-    public Vector3 size { get { return ext * 2f; } set { ext = value * 0.5f; } }
-    public Vector3 extents { get { return ext; } set { ext = value; } }
+    public Vector3 extents { get { return ext; } }
     public Vector3 min { get { return center - ext; } }
     public Vector3 max { get { return center + ext; } }
 

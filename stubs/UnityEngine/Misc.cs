@@ -37,7 +37,7 @@ namespace UnityEngine
         }
     }
 
-    public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
+    public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3 }
 
     public struct Touch
     {
@@ -50,7 +50,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+        Return = 13, Escape = 27, Space = 32,
         Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
@@ -94,7 +94,6 @@ namespace UnityEngine
     public sealed class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
     }
 
     public static class Application
@@ -128,7 +127,6 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
         static readonly string[] s_audio = { ".wav", ".mp3", ".ogg", ".aif", ".aiff" }, s_images = { ".png", ".jpg", ".jpeg", ".tga", ".psd", ".bmp", ".gif" };
 
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 
         /// <summary>A registered prefab, else the file under the resources folder with that path (no extension).</summary>
@@ -236,7 +234,6 @@ namespace UnityEngine
             FillNulls(o, 0);
             return o;
         }
-        public static string ToJson(object obj) { return JsonSerializer.Serialize(obj, obj.GetType(), s_options); }
 
         // As Unity, a missing array, list or [Serializable] class is an empty one, never null.
         static void FillNulls(object o, int depth)
@@ -323,15 +320,7 @@ namespace UnityEngine
         public static int GetInt(string key) { return Get(key, 0); }
         public static int GetInt(string key, int defaultValue) { return Get(key, defaultValue); }
         public static void SetInt(string key, int value) { Set(key, value); }
-        public static float GetFloat(string key) { return Get(key, 0f); }
-        public static float GetFloat(string key, float defaultValue) { return Get(key, defaultValue); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
-        public static string GetString(string key) { return Get(key, ""); }
-        public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }
-        public static void SetString(string key, string value) { Set(key, value ?? ""); }
         public static bool HasKey(string key) { return s_values.ContainsKey(key); }
-        public static void DeleteKey(string key) { if (s_values.Remove(key)) Save(); }
-        public static void DeleteAll() { s_values.Clear(); Save(); }
     }
 
     public static class Debug
@@ -343,7 +332,6 @@ namespace UnityEngine
         }
 
         public static void Log(object message) { Write(message == null ? "Null" : message.ToString()); }
-        public static void LogWarning(object message) { Write("Warning: " + message); }
         public static void LogError(object message) { Write("Error: " + message); }
         public static void LogException(Exception exception) { World.LogException(exception); }
     }
@@ -382,7 +370,6 @@ namespace UnityEngine.Assertions
     /// <summary>A failed assertion is logged, not thrown.</summary>
     public static class Assert
     {
-        public static void IsTrue(bool condition) { IsTrue(condition, null); }
         public static void IsTrue(bool condition, string message)
         {
             if (!condition) Debug.LogError("Assertion failed. Value was False" + (message == null ? "" : "\n" + message));
@@ -394,7 +381,6 @@ namespace UnityEngine.Rendering
 {
     public enum BlendMode
     {
-        Zero = 0, One = 1, DstColor = 2, SrcColor = 3, OneMinusDstColor = 4, SrcAlpha = 5,
-        OneMinusSrcColor = 6, DstAlpha = 7, OneMinusDstAlpha = 8, SrcAlphaSaturate = 9, OneMinusSrcAlpha = 10
+        SrcAlpha = 5, OneMinusSrcAlpha = 10
     }
 }

@@ -22,7 +22,6 @@ public class Object
     [NonSerialized] internal string m_name = "";
 
     public virtual string name { get { return m_name; } set { m_name = value; } }
-    public int GetInstanceID() { return m_id; }
 
     public static bool operator ==(Object a, Object b)
     {
@@ -64,12 +63,6 @@ public class Object
         World.SetKept(root, true);
     }
 
-    public static Object Instantiate(Object original) { return World.Clone(original, null, null); }
-    public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-    {
-        return World.Clone(original, position, rotation);
-    }
-    public static T Instantiate<T>(T original) where T : Object { return (T)World.Clone(original, null, null); }
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
     {
         return (T)World.Clone(original, position, rotation);
@@ -133,7 +126,6 @@ public sealed class GameObject : Object
     public GameObject gameObject { get { return this; } }
     public string tag { get { return m_tag; } set { m_tag = value ?? "Untagged"; } }
     public int layer { get { return m_layer; } set { m_layer = value; } }
-    public bool CompareTag(string tag) { return m_tag == tag; }
     public bool activeSelf { get { return m_activeSelf; } }
     public bool activeInHierarchy
     {
@@ -211,7 +203,6 @@ public sealed class GameObject : Object
         Collect(list, includeInactive, false);
         return list.ToArray();
     }
-    public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
     public T GetComponentInChildren<T>(bool includeInactive)
     {
         List<T> list = new List<T>();
@@ -254,12 +245,10 @@ public class Component : Object
         set { if (m_go is null) m_name = value; else m_go.m_name = value; }
     }
     public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
-    public bool CompareTag(string tag) { return gameObject.m_tag == tag; }
 
     public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
     public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
     public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(false); }
-    public T GetComponentInChildren<T>(bool includeInactive) { return gameObject.GetComponentInChildren<T>(includeInactive); }
     public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(false); }
     public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
     public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
@@ -333,11 +322,6 @@ public class MonoBehaviour : Behaviour
     {
         if (routine != null && routine.m_owner == this) routine.Stop();
     }
-    public void StopCoroutine(IEnumerator routine)
-    {
-        foreach (Coroutine c in m_coroutines.ToArray())
-            if (c.m_root == routine) c.Stop();
-    }
     public void StopCoroutine(string methodName)
     {
         foreach (Coroutine c in m_coroutines.ToArray())
@@ -362,7 +346,6 @@ public sealed class WaitForFixedUpdate : YieldInstruction { }
 public sealed class Coroutine : YieldInstruction
 {
     internal MonoBehaviour m_owner;
-    internal IEnumerator m_root;
     internal string m_method;
     internal readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
     internal bool m_done;
@@ -373,7 +356,7 @@ public sealed class Coroutine : YieldInstruction
 
     internal Coroutine(MonoBehaviour owner, IEnumerator routine, string method)
     {
-        m_owner = owner; m_root = routine; m_method = method;
+        m_owner = owner; m_method = method;
         m_stack.Push(routine);
     }
 

@@ -6,15 +6,13 @@ using System.Collections.Generic;
 
 namespace UnityEngine;
 
-public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+public enum ForceMode { Force = 0, Impulse = 1 }
 
 public class Rigidbody : Component
 {
     public Vector3 velocity { get; set; }
     public float mass { get; set; } = 1f;
     public float drag { get; set; }
-    /// <summary>Kept only: nothing here spins.</summary>
-    public float angularDrag { get; set; } = 0.05f;
     public bool useGravity { get; set; } = true;
     public bool isKinematic { get; set; }
     [NonSerialized] internal Vector3 m_acceleration;
@@ -26,7 +24,6 @@ public class Rigidbody : Component
         switch (mode)
         {
             case ForceMode.Force: m_acceleration += force / m; break;
-            case ForceMode.Acceleration: m_acceleration += force; break;
             case ForceMode.Impulse: velocity += force / m; break;
             default: velocity += force; break;
         }
@@ -119,14 +116,10 @@ public struct RaycastHit
     public Vector3 normal { get; set; }
     public float distance { get; set; }
     public Collider collider { get; set; }
-    public Transform transform { get { return collider == null ? null : collider.transform; } }
 }
 
 public struct LayerMask
 {
-    int m_Mask;
-    public int value { get { return m_Mask; } set { m_Mask = value; } }
-
     static readonly string[] s_names = new string[32];
     static LayerMask()
     {
@@ -141,7 +134,6 @@ public struct LayerMask
 
 public static class Physics
 {
-    public const int DefaultRaycastLayers = ~4;
     public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
 
     // The trigger pairs that overlap now, by the two colliders' ids.
@@ -229,15 +221,6 @@ public static class Physics
             if (c is MonoBehaviour b && b.m_awoken && !b.m_destroyed)
                 World.Call(b, enter ? b.m_msgs.OnTriggerEnter : b.m_msgs.OnTriggerExit, other);
         }
-    }
-
-    public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo)
-    {
-        return Raycast(origin, direction, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
-    }
-    public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance)
-    {
-        return Raycast(origin, direction, out hitInfo, maxDistance, DefaultRaycastLayers);
     }
 
     /// <summary>The nearest collider box on the masked layers that the ray enters within maxDistance.</summary>

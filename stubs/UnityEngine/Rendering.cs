@@ -49,7 +49,6 @@ public class Material : Object
     public void SetTexture(string name, Texture value) { m_props[name] = value; }
     public Texture GetTexture(string name) { return Get<Texture>(name, null); }
     public void SetFloat(string name, float value) { m_props[name] = value; }
-    public float GetFloat(string name) { return Get(name, 0f); }
     public void SetInt(string name, int value) { m_props[name] = (float)value; }
     public int GetInt(string name) { return (int)Get(name, 0f); }
     public void EnableKeyword(string keyword) { m_keywords.Add(keyword); }
@@ -108,7 +107,6 @@ public sealed class Mesh : Object
 
     /// <summary>Every instance's vertices moved by its matrix, in one mesh; instances without a mesh are skipped.</summary>
     public void CombineMeshes(CombineInstance[] combine) { CombineMeshes(combine, true, true); }
-    public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes) { CombineMeshes(combine, mergeSubMeshes, true); }
     public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
     {
         List<Vector3> verts = new List<Vector3>();
@@ -128,7 +126,6 @@ public sealed class Mesh : Object
 public struct CombineInstance
 {
     public Mesh mesh { get; set; }
-    public int subMeshIndex { get; set; }
     public Matrix4x4 transform { get; set; }
 }
 
@@ -153,7 +150,7 @@ public class MeshFilter : Component
     }
 }
 
-public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
+public enum ParticleSystemSimulationSpace { Local = 0, World = 1 }
 
 public class ParticleSystem : Component
 {
@@ -182,24 +179,16 @@ public class Animator : Behaviour
     /// <summary>The state last given to Play.</summary>
     public string currentState { get; private set; }
 
-    T Get<T>(string name) { object v; return m_params.TryGetValue(name, out v) && v is T t ? t : default(T); }
     public void SetBool(string name, bool value) { m_params[name] = value; }
-    public bool GetBool(string name) { return Get<bool>(name); }
     public void SetFloat(string name, float value) { m_params[name] = value; }
-    public float GetFloat(string name) { return Get<float>(name); }
-    public void SetInteger(string name, int value) { m_params[name] = value; }
-    public void SetTrigger(string name) { m_params[name] = true; }
     public void Play(string stateName) { currentState = stateName; }
 }
 
 public class Animation : Behaviour
 {
-    /// <summary>The clip last given to Play, until Stop.</summary>
+    /// <summary>The clip last given to Play.</summary>
     public string playing { get; private set; }
-    public bool isPlaying { get { return playing != null; } }
     public bool Play(string animation) { playing = animation; return true; }
-    public bool IsPlaying(string name) { return playing == name; }
-    public void Stop() { playing = null; }
 }
 
 public static class Screen

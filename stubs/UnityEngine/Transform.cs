@@ -37,8 +37,7 @@ public class Transform : Component, IEnumerable
         get { return m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); }
     }
 
-    public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
-    public Vector3 right { get { return rotation * Vector3.right; } }
+    public Vector3 forward { get { return rotation * Vector3.forward; } }
     public Vector3 up { get { return rotation * Vector3.up; } }
 
     public Matrix4x4 localToWorldMatrix
@@ -64,9 +63,7 @@ public class Transform : Component, IEnumerable
     static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
     public Vector3 TransformVector(Vector3 v) { return TransformPoint(v) - TransformPoint(Vector3.zero); }
     public Vector3 TransformDirection(Vector3 v) { return rotation * v; }
-    public Vector3 InverseTransformDirection(Vector3 v) { return Quaternion.Inverse(rotation) * v; }
 
-    public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
     public void Translate(Vector3 translation, Space relativeTo)
     {
         position += relativeTo == Space.World ? translation : TransformDirection(translation);
@@ -79,7 +76,6 @@ public class Transform : Component, IEnumerable
         if (relativeTo == Space.Self) localRotation = m_localRotation * q;
         else rotation = q * rotation;
     }
-    public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
 
     public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
     public void LookAt(Vector3 worldPosition, Vector3 worldUp)
@@ -87,7 +83,6 @@ public class Transform : Component, IEnumerable
         Vector3 d = worldPosition - position;
         if (d != Vector3.zero) rotation = Quaternion.LookRotation(d, worldUp);
     }
-    public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
 
     public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
     public void SetParent(Transform p) { SetParent(p, true); }

@@ -12,7 +12,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> m_calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { if (call != null) m_calls.Add(call); }
-        public void RemoveListener(UnityAction call) { m_calls.Remove(call); }
         public void RemoveAllListeners() { m_calls.Clear(); }
 
         /// <summary>Each listener in turn; one that throws is logged and the rest still run.</summary>
@@ -42,7 +41,6 @@ namespace UnityEngine.UI
     public class Text : MonoBehaviour
     {
         public string text { get; set; } = "";
-        public Color color { get; set; } = Color.white;
     }
 
     public class Button : MonoBehaviour
@@ -51,7 +49,6 @@ namespace UnityEngine.UI
 
         [NonSerialized] ButtonClickedEvent m_onClick = new ButtonClickedEvent();
         public ButtonClickedEvent onClick { get { return m_onClick; } set { m_onClick = value; } }
-        public bool interactable { get; set; } = true;
         /// <summary>The Image on the same object.</summary>
         public Image image { get { return GetComponent<Image>(); } }
     }
