@@ -18,12 +18,6 @@ public class LevelController : Singleton<LevelController> {
 	public LevelData[] Levels { get; private set; }
 
 	void Awake() {
-		TextAsset levelsFile = Resources.Load<TextAsset>("Levels");
-		if (levelsFile == null) {
-			Debug.Log("LevelController: Resources/Levels.json is missing");
-			Levels = new LevelData[0];
-			return;
-		}
-		Levels = JsonUtility.FromJson<LevelDataCollection>(levelsFile.text).levels;
+		Levels = JsonUtility.FromJson<LevelDataCollection>(Resources.Load<TextAsset>("Levels").text).levels;
 	}
 }
