@@ -412,14 +412,8 @@ public static class GameHost
             output.WriteLine("(" + matches.Count + " buttons named " + name + "; clicked the one in " + ScreenPrinter.PanelName(target.transform) + ")");
         }
 
-        try
-        {
-            target.onClick.Invoke();
-        }
-        catch (Exception e)
-        {
-            ReportScriptException(e, output);
-        }
+        // The engine logs a listener's exception, as Unity's console does.
+        target.onClick.Invoke();
         EngineHost.RunFrames(1);
     }
 
@@ -432,10 +426,6 @@ public static class GameHost
         int called = 0;
         foreach (MonoBehaviour behaviour in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
         {
-            if (behaviour == null)
-            {
-                continue;
-            }
             MethodInfo method = FindContextMenuMethod(behaviour.GetType(), name);
             if (method == null)
             {
@@ -448,7 +438,7 @@ public static class GameHost
             }
             catch (TargetInvocationException e)
             {
-                ReportScriptException(e.InnerException ?? e, output);
+                Debug.LogException(e.InnerException ?? e);
             }
         }
         output.WriteLine("called [ContextMenu(\"" + name + "\")] on " + called + " object" + (called == 1 ? "" : "s"));
@@ -460,30 +450,14 @@ public static class GameHost
         {
             foreach (MethodInfo method in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
-                if (method.GetParameters().Length != 0)
+                ContextMenu menu = method.GetCustomAttribute<ContextMenu>();
+                if (menu != null && menu.menuItem == name && method.GetParameters().Length == 0)
                 {
-                    continue;
-                }
-                foreach (CustomAttributeData data in method.GetCustomAttributesData())
-                {
-                    Type at = data.AttributeType;
-                    if ((at.Name == "ContextMenu" || at.Name == "ContextMenuAttribute") && data.ConstructorArguments.Count > 0 && (data.ConstructorArguments[0].Value as string) == name)
-                    {
-                        return method;
-                    }
+                    return method;
                 }
             }
         }
         return null;
-    }
-
-    /// <summary>
-    /// A script's exception thrown through a click or a context-menu call: logged as the engine
-    /// logs one, so it is printed with the others and tests see it.
-    /// </summary>
-    static void ReportScriptException(Exception e, TextWriter output)
-    {
-        Debug.LogException(e);
     }
 
     // ------------------------------------------------------------------ the log

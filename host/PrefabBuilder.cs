@@ -215,46 +215,44 @@ static class PrefabBuilder
     /// <summary>Flies along x at the ship's height, nose towards the ship, rolling.</summary>
     static GameObject RocketFromSky()
     {
-        GameObject rocket = Node("RocketFromSky", null);
-        rocket.tag = Tags.SkyObject;
-        Box(rocket, Vector3.zero, new Vector3(1f, 1f, 4f), true);
-        SkyObject sky = rocket.AddComponent<SkyObject>();
+        SkyObject sky = Aerial("RocketFromSky", new Vector3(1f, 1f, 4f), new Color(0.5f, 0.5f, 0.5f));
         sky.isRocketFromSky = true;
         sky.minRotationSpeed = 2f;
         sky.maxRotationSpeed = 6f;
-        Paint(Node("RocketFromSky_Mesh", rocket.transform), new Color(0.5f, 0.5f, 0.5f));
-        Particles(rocket.transform, "JetLarge", 0f, 0f, -2.2f);
-        Particles(rocket.transform, "RocketFromSky_Explosion", 0f, 0f, 2f);
-        return rocket;
+        Particles(sky.transform, "JetLarge", 0f, 0f, -2.2f);
+        Particles(sky.transform, "RocketFromSky_Explosion", 0f, 0f, 2f);
+        return sky.gameObject;
     }
 
     /// <summary>Fires with ActualGun2 when flying right, ActualGun1 when flying left.</summary>
     static GameObject FighterPlane(string name)
     {
-        GameObject plane = Node(name, null);
-        plane.tag = Tags.SkyObject;
-        Box(plane, Vector3.zero, new Vector3(5f, 1.2f, 4f), true);
-        SkyObject sky = plane.AddComponent<SkyObject>();
+        SkyObject sky = Aerial(name, new Vector3(5f, 1.2f, 4f), new Color(0.4f, 0.45f, 0.4f));
         sky.isFighterPlane = true;
-        Paint(Node(name + "_Mesh", plane.transform), new Color(0.4f, 0.45f, 0.4f));
-        Node("ActualGun1", plane.transform, -1.6f, -0.2f, 1.5f);
-        Node("ActualGun2", plane.transform, 1.6f, -0.2f, 1.5f);
-        Particles(plane.transform, "Engine", 0f, 0f, -2f);
-        return plane;
+        Node("ActualGun1", sky.transform, -1.6f, -0.2f, 1.5f);
+        Node("ActualGun2", sky.transform, 1.6f, -0.2f, 1.5f);
+        Particles(sky.transform, "Engine", 0f, 0f, -2f);
+        return sky.gameObject;
     }
 
     static GameObject Satellite()
     {
-        GameObject satellite = Node("Satellite", null);
-        satellite.tag = Tags.SkyObject;
-        Box(satellite, Vector3.zero, new Vector3(5f, 1.5f, 1.5f), true);
-        SkyObject sky = satellite.AddComponent<SkyObject>();
+        SkyObject sky = Aerial("Satellite", new Vector3(5f, 1.5f, 1.5f), new Color(0.8f, 0.8f, 0.5f));
         sky.isSatellite = true;
-        sky.satelliteHitParticles = Particles(satellite.transform, "Satellite_Hit");
-        sky.satelliteExplosionParticles = Particles(satellite.transform, "Satellite_Explosion");
-        Paint(Node("Satellite_Mesh", satellite.transform), new Color(0.8f, 0.8f, 0.5f));
-        Node("ActualGun", satellite.transform, 0f, -0.8f, 0.8f);
-        return satellite;
+        sky.satelliteHitParticles = Particles(sky.transform, "Satellite_Hit");
+        sky.satelliteExplosionParticles = Particles(sky.transform, "Satellite_Explosion");
+        Node("ActualGun", sky.transform, 0f, -0.8f, 0.8f);
+        return sky.gameObject;
+    }
+
+    /// <summary>A hazard that flies across the screen: tagged SkyObject, a trigger box, a painted mesh.</summary>
+    static SkyObject Aerial(string name, Vector3 size, Color color)
+    {
+        GameObject hazard = Node(name, null);
+        hazard.tag = Tags.SkyObject;
+        Box(hazard, Vector3.zero, size, true);
+        Paint(Node(name + "_Mesh", hazard.transform), color);
+        return hazard.AddComponent<SkyObject>();
     }
 
     /// <summary>A tower's rocket: pooled, moved by the tower along its forward axis.</summary>

@@ -113,20 +113,24 @@ static class StageScene
     /// <summary>A beamable misc object lying on the ground in front of the bunkers.</summary>
     static void MiscObject(string name, float x, float weight)
     {
-        GameObject misc = Node("MiscObject_" + name, null, x, 0.5f, -4f);
-        Box(misc, Vector3.zero, Vector3.one, false);
-        Paint(misc, new Color(0.7f, 0.5f, 0.2f));
-        misc.AddComponent<MiscObjectController>().weight = weight;
+        Crate("MiscObject_" + name, x, new Color(0.7f, 0.5f, 0.2f)).AddComponent<MiscObjectController>().weight = weight;
     }
 
     static void Powerup(PowerupType type, float x)
     {
-        GameObject powerup = Node("Powerup_" + type, null, x, 0.5f, -4f);
-        Box(powerup, Vector3.zero, Vector3.one, false);
-        Paint(powerup, type == PowerupType.Health ? new Color(0f, 1f, 0f) : type == PowerupType.Shield ? Color.blue : Color.yellow);
-        PowerupController controller = powerup.AddComponent<PowerupController>();
+        PowerupController controller = Crate("Powerup_" + type, x,
+            type == PowerupType.Health ? new Color(0f, 1f, 0f) : type == PowerupType.Shield ? Color.blue : Color.yellow).AddComponent<PowerupController>();
         controller.powerupType = type;
         controller.weight = 50f;
+    }
+
+    /// <summary>A beamable box lying on the ground in front of the bunkers.</summary>
+    static GameObject Crate(string name, float x, Color color)
+    {
+        GameObject crate = Node(name, null, x, 0.5f, -4f);
+        Box(crate, Vector3.zero, Vector3.one, false);
+        Paint(crate, color);
+        return crate;
     }
 
     /// <summary>Buzzes while the ship is within about 22 units; its spark runs up and down.</summary>
