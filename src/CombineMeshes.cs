@@ -47,6 +47,10 @@ public class CombineMeshes : MonoBehaviour {
 
 	[ContextMenu("Save")]
 	void SaveAsset() {
+#if UNITY_EDITOR
+		UnityEditor.AssetDatabase.CreateAsset(GetComponent<MeshFilter>().sharedMesh, "Assets/" + name + ".asset");
+		UnityEditor.AssetDatabase.SaveAssets();
+#endif
 	}
 	
 	[ContextMenu("Combine and Save")]
@@ -79,5 +83,6 @@ public class CombineMeshes : MonoBehaviour {
 			MeshCollider meshCollider = gameObject.AddComponent<MeshCollider>();
 			meshCollider.sharedMesh = GetComponent<MeshFilter>().mesh;
 		}
+		SaveAsset();
 	}
 }

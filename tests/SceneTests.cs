@@ -37,5 +37,11 @@ public class SceneTests : GameTest
             Assert.False(parts[i].GetComponent<Renderer>().enabled);
         }
         Assert.Same(mesh, prop.GetComponent<MeshCollider>().sharedMesh);
+        string asset = System.IO.Path.GetFullPath("Assets/Prop_Machinery.asset");
+        if (command == "Combine and Save")
+        {
+            Assert.StartsWith("vertices 15", System.IO.File.ReadAllText(asset));
+            System.IO.File.Delete(asset);
+        }
     }
 }
