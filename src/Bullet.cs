@@ -77,17 +77,18 @@ public class Bullet : MonoBehaviour
         else
         {
             Singleton<SoundManager>.instance.Play3D(Sounds.ABDUCTOR_AA_hit, myTransform.position, 1f);
-            if (coroutine_remove != null)
-            {
-                Singleton<PoolController>.instance.StopCoroutine(coroutine_remove);
-            }
-
             aaLaser.RemoveBullet(this);
         }
     }
 
     public void DestroyObject()
     {
+        // Whoever returns it, its 6-second removal is stopped, so it isn't returned a second time.
+        if (coroutine_remove != null)
+        {
+            Singleton<PoolController>.instance.StopCoroutine(coroutine_remove);
+        }
+
         // Returns the object to the pool rather than destroying it.
         Singleton<PoolController>.instance.RemoveBullet(this.gameObject);
     }

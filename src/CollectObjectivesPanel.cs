@@ -35,9 +35,9 @@ public class CollectObjectivesPanel : MyPanel<CollectObjectivesPanelElement, Col
 			}
 		}
 		
-		// The coroutine runs on GameController, so stopping it through this panel may not stop it.
+		// The coroutine runs on GameController, so it is stopped there.
 		if (coroutine_start != null) {
-			StopCoroutine(coroutine_start);
+			Singleton<GameController>.instance.StopCoroutine(coroutine_start);
 		}
 		coroutine_start = Singleton<GameController>.instance.StartCoroutine(TimerCo());
 	}

@@ -8,28 +8,32 @@ public class CombineMeshes : MonoBehaviour {
 
 	[ContextMenu("Combine")]
 	void Combine() {
-		// Children are shifted by the parent's position before the parent is zeroed; the parent's
-		// rotation is reset without any matching change to the children.
+		// Children are shifted by the parent's position and turned by its rotation before the parent
+		// is reset, so they keep their place in the world.
 		foreach(Transform t in transform) {
 			t.position += transform.position;
+			t.localPosition = transform.rotation * t.localPosition;
+			t.localRotation = transform.rotation * t.localRotation;
 		}
 		transform.position = Vector3.zero;
 		transform.rotation = Quaternion.identity;
 
 		MeshFilter[] meshFilters = GetComponentsInChildren<MeshFilter>();
 		// Sized one below the filter count because this object's own filter is included in the
-		// search; entries whose sharedMesh is null are skipped and leave empty slots behind.
+		// search and skipped, combined mesh and all; entries whose sharedMesh is null are skipped
+		// too, and the list is cut to the entries filled.
 		CombineInstance[] combine = new CombineInstance[meshFilters.Length-1];
 		
 		int m = 0;
 		for (int i = 0; i < meshFilters.Length; i++) {
-			if (meshFilters[i].sharedMesh == null)
+			if (meshFilters[i].sharedMesh == null || meshFilters[i].gameObject == gameObject)
 				continue;
 			
 			combine[m].mesh = meshFilters[i].sharedMesh;
 			combine[m++].transform = meshFilters [i].transform.localToWorldMatrix;
 			meshFilters[i].GetComponent<Renderer>().enabled = false;
 		}
+		System.Array.Resize(ref combine, m);
 		
 		GetComponent<MeshFilter>().mesh = new Mesh();
 		
@@ -57,6 +61,8 @@ public class CombineMeshes : MonoBehaviour {
 	void CombineAndSave() {
 		foreach(Transform t in transform) {
 			t.position += transform.position;
+			t.localPosition = transform.rotation * t.localPosition;
+			t.localRotation = transform.rotation * t.localRotation;
 		}
 		transform.position = Vector3.zero;
 		transform.rotation = Quaternion.identity;
@@ -66,13 +72,14 @@ public class CombineMeshes : MonoBehaviour {
 		
 		int m = 0;
 		for (int i = 0; i < meshFilters.Length; i++) {
-			if (meshFilters[i].sharedMesh == null)
+			if (meshFilters[i].sharedMesh == null || meshFilters[i].gameObject == gameObject)
 				continue;
 			
 			combine[m].mesh = meshFilters[i].sharedMesh;
 			combine[m++].transform = meshFilters [i].transform.localToWorldMatrix;
 			meshFilters[i].GetComponent<Renderer>().enabled = false;
 		}
+		System.Array.Resize(ref combine, m);
 		
 		GetComponent<MeshFilter>().mesh = new Mesh();
 		

@@ -37,8 +37,7 @@ public class Rocket : MonoBehaviour
             }
         }
 
-        // Setup always reaches Play here, even when the jet sound was not created.
-        if (Singleton<LocalSettings>.instance.soundOn)
+        if (Singleton<LocalSettings>.instance.soundOn && audioRocketJet != null)
         {
             audioRocketJet.Play();
         }
@@ -51,6 +50,7 @@ public class Rocket : MonoBehaviour
         // Started on the PoolController so the 10-second timeout is not tied to this object's
         // active state.
         this.coroutine_remove = Singleton<PoolController>.instance.StartCoroutine(RemoveRocketAfterCo(this));
+        StartCoroutine(DestroyAtLimitCo());
     }
 
     private IEnumerator RemoveRocketAfterCo(Rocket rocket)
@@ -64,15 +64,6 @@ public class Rocket : MonoBehaviour
 
     public void Remove(bool hitSpaceship, Vector3 hitPoint)
     {
-        if (audioRocketJet != null)
-        {
-            audioRocketJet.Stop();
-            // The jet source is handed back to the SoundManager before the rocket returns to the
-            // pool, so the sound is not pooled along with it.
-            Singleton<SoundManager>.instance.SetAudioSourceParent(audioRocketJet);
-            audioRocketJet = null;
-        }
-
         if (hitSpaceship)
         {
             Singleton<PoolController>.instance.SpawnRocketHitParticles(hitPoint);
@@ -88,45 +79,61 @@ public class Rocket : MonoBehaviour
         }
 
         Singleton<SoundManager>.instance.Play3DRandomPitch(Sounds.ABDUCTOR_missile_explosion, this.transform.position, 1f, 1.5f, 1f);
+        this.controlTower.RemoveRocket(this);
+    }
+
+    /// <summary>
+    /// However the rocket goes back to the pool, on a hit or with all of its tower's, its timeout is
+    /// stopped and its jet sound handed back.
+    /// </summary>
+    public void DestroyObject()
+    {
+        if (audioRocketJet != null)
+        {
+            audioRocketJet.Stop();
+            // The jet source is handed back to the SoundManager before the rocket returns to the
+            // pool, so the sound is not pooled along with it.
+            Singleton<SoundManager>.instance.SetAudioSourceParent(audioRocketJet);
+            audioRocketJet = null;
+        }
+
         if (this.coroutine_remove != null)
         {
             Singleton<PoolController>.instance.StopCoroutine(coroutine_remove);
         }
 
-        this.controlTower.RemoveRocket(this);
-    }
-
-    public void DestroyObject()
-    {
         Singleton<PoolController>.instance.RemoveRocket(this.gameObject);
     }
 
     private void Start()
     {
         localRocketExplosionPosition = this.transform.FindChild("Rocket_Explosion").transform.localPosition;
-        StartCoroutine(DestroyAtLimitCo());
     }
 
     /// <summary>
-    /// Checks the ±400 limit once, when Start runs; it does not loop.
+    /// Checks the ±400 limit every second of each flight; started by Setup, as Start runs only once
+    /// for a pooled rocket, and stopped when the rocket goes back to the pool.
     /// </summary>
     private IEnumerator DestroyAtLimitCo()
     {
-        if (this.goingRight)
+        while (true)
         {
-            if (this.transform.position.x > 400f)
+            if (this.goingRight)
             {
-                Remove(false, Vector3.zero);
+                if (this.transform.position.x > 400f)
+                {
+                    Remove(false, Vector3.zero);
+                }
             }
-        }
 
-        if (!this.goingRight)
-        {
-            if (this.transform.position.x < -400f)
+            if (!this.goingRight)
             {
-                Remove(false, Vector3.zero);
+                if (this.transform.position.x < -400f)
+                {
+                    Remove(false, Vector3.zero);
+                }
             }
+            yield return new WaitForSeconds(1f);
         }
-        yield return new WaitForSeconds(1f);
     }
 }

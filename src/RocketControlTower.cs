@@ -31,7 +31,11 @@ public class RocketControlTower : MonoBehaviour
     /// that gets manned.
     /// </summary>
     private static AudioSource alertTowerSource;
-    private Coroutine coroutine_audioAlertFade;
+    /// <summary>
+    /// Shared like the source, and run on the tower that holds the source, so any tower manned
+    /// next can stop the fade that another tower started.
+    /// </summary>
+    private static Coroutine coroutine_audioAlertFade;
 
     public void RemoveAllRockets()
     {
@@ -71,9 +75,9 @@ public class RocketControlTower : MonoBehaviour
         {
             // A running fade is stopped first, or it would keep lowering the volume just reset to
             // 1.
-            if (this.coroutine_audioAlertFade != null)
+            if (coroutine_audioAlertFade != null)
             {
-                StopCoroutine(this.coroutine_audioAlertFade);
+                alertTowerSource.GetComponent<RocketControlTower>().StopCoroutine(coroutine_audioAlertFade);
             }
             alertTowerSource.volume = 1f;
             alertTowerSource.Play();
@@ -92,12 +96,13 @@ public class RocketControlTower : MonoBehaviour
 
         if (alertTowerSource != null)
         {
-            if (this.coroutine_audioAlertFade != null)
+            RocketControlTower sourceTower = alertTowerSource.GetComponent<RocketControlTower>();
+            if (coroutine_audioAlertFade != null)
             {
-                StopCoroutine(this.coroutine_audioAlertFade);
+                sourceTower.StopCoroutine(coroutine_audioAlertFade);
             }
 
-            this.coroutine_audioAlertFade = StartCoroutine(AudioAlertFadeCo());
+            coroutine_audioAlertFade = sourceTower.StartCoroutine(AudioAlertFadeCo());
         }
 
         TurnAlertGraphicsOff();

@@ -156,14 +156,14 @@ public abstract class SpacemanAI : MonoBehaviour, BeamableObject {
     #region BeamableObject
 
     /// <summary>
-    /// The guard makes repeated calls while the beam is held do nothing. Movement and any fall are
-    /// stopped before the state switch so no old coroutine keeps moving the body.
+    /// The guard makes repeated calls while the beam is held do nothing. Movement, any fall, idle or
+    /// dumb pause are stopped before the state switch so no old coroutine moves the body or sets its
+    /// state.
     /// </summary>
     public void GettingBeamed () {
 		if(IsGettingBeamed == false) {
 			IsGettingBeamed = true;
-			StopMoving();
-			StopFallingFromBeam();
+			StopAllMovementAndActions();
 			DropMetalDetector();
 			animator.SetBool("BeingAbducted", true);
 			state = SpacemanState.BeingBeamed;
@@ -324,6 +324,7 @@ public abstract class SpacemanAI : MonoBehaviour, BeamableObject {
 		StopMoving();
 		StopFallingFromBeam();
 		StopIdlingForABit();
+		StopBeingDumb();
 	}
 	
 	public void StopMoving () {
@@ -336,6 +337,18 @@ public abstract class SpacemanAI : MonoBehaviour, BeamableObject {
 		if(coroutine_IdleForABitCo != null) {
 			StopCoroutine(coroutine_IdleForABitCo);
 		}
+	}
+	
+	/// <summary>
+	/// Ends a crouch, head smack or head scratch, with its pose, before it can set Patrolling.
+	/// </summary>
+	private void StopBeingDumb () {
+		if(coroutine_BeingDumbCo != null) {
+			StopCoroutine(coroutine_BeingDumbCo);
+		}
+		animator.SetBool("Crouching", false);
+		animator.SetBool("SmackingHead", false);
+		animator.SetBool("ScratchingHead", false);
 	}
 	
 	public void StopFallingFromBeam () {
@@ -391,6 +404,7 @@ public abstract class SpacemanAI : MonoBehaviour, BeamableObject {
 	private Coroutine coroutine_ScoutForShipCo;
 	private Coroutine coroutine_ScoutForOthersAlertingCo;
 	private Coroutine coroutine_IdleForABitCo;
+	private Coroutine coroutine_BeingDumbCo;
 	
 	private void IdleForABit () {
 		movespeed = 0;
@@ -413,7 +427,7 @@ public abstract class SpacemanAI : MonoBehaviour, BeamableObject {
 	private void CrouchUntilItLooksSafe () {
 		movespeed = 0;
 		animator.SetBool("Crouching", true);
-		StartCoroutine(CrouchUntilItLooksSafeCo());
+		coroutine_BeingDumbCo = StartCoroutine(CrouchUntilItLooksSafeCo());
 	}
 	
 	private IEnumerator CrouchUntilItLooksSafeCo () {
@@ -432,7 +446,7 @@ public abstract class SpacemanAI : MonoBehaviour, BeamableObject {
 	}
 
 	private void StoppedSmackingHead () {
-		StartCoroutine(StoppedSmackingHeadCo());
+		coroutine_BeingDumbCo = StartCoroutine(StoppedSmackingHeadCo());
     }
 
 	private IEnumerator StoppedSmackingHeadCo () {
@@ -444,7 +458,7 @@ public abstract class SpacemanAI : MonoBehaviour, BeamableObject {
     }
 
 	private void StoppedScratchingHead () {
-		StartCoroutine(StoppedScratchingHeadCo());
+		coroutine_BeingDumbCo = StartCoroutine(StoppedScratchingHeadCo());
     }
 
 	private IEnumerator StoppedScratchingHeadCo () {
@@ -519,8 +533,8 @@ public abstract class SpacemanAI : MonoBehaviour, BeamableObject {
 	
 	private void ManAALaser (AALaser laser) {
 		AALaser aaLaser = laser;
-		// The callback captures a local copy, and the laser is only recorded as current once the
-		// character arrives.
+		// The callback captures a local copy, and records the laser as current once the character
+		// arrives.
 		RunToDestination(aaLaser.transform.position, delegate {
 			aaLaser.Manned(this);
 			movespeed = 0;
@@ -609,8 +623,9 @@ public abstract class SpacemanAI : MonoBehaviour, BeamableObject {
 	
 	/// <summary>
 	/// The gun is reserved with BeingManned before the run, so others asking for the closest
-	/// unmanned gun should not pick the same one. The first leg only lines up on the gun's x;
-	/// ManAALaser then runs to the gun itself.
+	/// unmanned gun should not pick the same one, and recorded as current at once, so that a
+	/// character beamed or captured on the way still releases it. The first leg only lines up on
+	/// the gun's x; ManAALaser then runs to the gun itself.
 	/// </summary>
 	private void TryManAAGun () {
 		AALaser closestAALaser = Singleton<GameController>.instance.GetClosestUnmanedAALaser(myTransform.position);
@@ -618,6 +633,7 @@ public abstract class SpacemanAI : MonoBehaviour, BeamableObject {
 		if(closestAALaser != null) {
 			AALaser closestAALocal = closestAALaser;
 			closestAALocal.BeingManned(this);
+			currentAALaser = closestAALocal;
 			Vector3 destination = new Vector3(closestAALocal.transform.position.x, myTransform.position.y, myTransform.position.z);
 			RunToDestination(destination, delegate {
 				ManAALaser(closestAALocal);
@@ -625,6 +641,7 @@ public abstract class SpacemanAI : MonoBehaviour, BeamableObject {
 		} else if (closestControlTower != null) {
 			RocketControlTower closestTowerLocal = closestControlTower;
 			closestTowerLocal.BeingManned(this);
+			currentControlTower = closestTowerLocal;
 			Vector3 destination = new Vector3(closestTowerLocal.transform.position.x, myTransform.position.y, myTransform.position.z);
 			RunToDestination(destination, delegate {
 				ManControlTower(closestTowerLocal);
@@ -645,6 +662,7 @@ public abstract class SpacemanAI : MonoBehaviour, BeamableObject {
 		if(closestControlTower != null) {
 			RocketControlTower closestTowerLocal = closestControlTower;
 			closestTowerLocal.BeingManned(this);
+			currentControlTower = closestTowerLocal;
 			Vector3 destination = new Vector3(closestTowerLocal.transform.position.x, myTransform.position.y, myTransform.position.z);
 			RunToDestination(destination, delegate {
 				ManControlTower(closestTowerLocal);
@@ -652,6 +670,7 @@ public abstract class SpacemanAI : MonoBehaviour, BeamableObject {
 		} else if (closestAALaser != null) {
 			AALaser closestAALocal = closestAALaser;
 			closestAALocal.BeingManned(this);
+			currentAALaser = closestAALocal;
 			Vector3 destination = new Vector3(closestAALocal.transform.position.x, myTransform.position.y, myTransform.position.z);
 			RunToDestination(destination, delegate {
 				ManAALaser(closestAALocal);
@@ -755,6 +774,7 @@ public abstract class SpacemanAI : MonoBehaviour, BeamableObject {
 			if(alertObject != null) {
 				alertObject.gameObject.SetActive(false);
 			}
+			animator.SetBool("AlertingOthers", false);
 			coroutine_ScoutForShipCo = StartCoroutine(ScoutForShipCo());
 			coroutine_ScoutForOthersAlertingCo = StartCoroutine(ScoutForOthersAlertingCo());
 			state = SpacemanState.Patrolling;

@@ -65,6 +65,7 @@ public class SpaceshipController : MonoBehaviour{
 	private bool hasPlayedLowBeamSound;
 	private bool isPlayingLowShieldSound;
 	private Coroutine coroutine_shieldLow;
+	private Coroutine coroutine_shieldPowerup;
 	private AudioSource audioBeamLoop;
 	private AudioSource audioBeamOn;
 	private AudioSource audioBeamOff;
@@ -95,7 +96,8 @@ public class SpaceshipController : MonoBehaviour{
 			case PowerupType.Beam:		Singleton<SoundManager>.instance.Play2D(Sounds.ABDUCTOR_powerup_energy);		StartCoroutine(ActivateBeamPowerupCo());	break;
 			// Health boost is not clamped to maxHealth, so the health bar fill can exceed 1.
 			case PowerupType.Health:	Singleton<SoundManager>.instance.Play2D(Sounds.ABDUCTOR_powerup_HP); 			health += powerupHealthBoost;					break;
-			case PowerupType.Shield: 	Singleton<SoundManager>.instance.Play2D(Sounds.ABDUCTOR_powerup_energy); 		StartCoroutine(ActivateShieldPowerupCo());	break;
+			// A second shield power-up restarts the timer, so the first one's end doesn't cut it short.
+			case PowerupType.Shield: 	Singleton<SoundManager>.instance.Play2D(Sounds.ABDUCTOR_powerup_energy); 		if(coroutine_shieldPowerup != null) StopCoroutine(coroutine_shieldPowerup);		coroutine_shieldPowerup = StartCoroutine(ActivateShieldPowerupCo());	break;
 		}
 	}
 	IEnumerator ActivateBeamPowerupCo(){
@@ -581,12 +583,14 @@ public class SpaceshipController : MonoBehaviour{
 			}
 			else{
 				health -= damage;
-				if(health <= 0f){
-					health = 0f;
-					UpdateShieldAndHealthUI();
-					Singleton<GameController>.instance.LostStage();
-				}
 				Singleton<SoundManager>.instance.Play2D(Sounds.ABDUCTOR_UFO_hit_metal);
+			}
+			// Checked after either branch, since a hit that breaks the shield can take the rest of the
+			// health.
+			if(health <= 0f){
+				health = 0f;
+				UpdateShieldAndHealthUI();
+				Singleton<GameController>.instance.LostStage();
 			}
 			UpdateShieldColliders();
 		}

@@ -201,7 +201,7 @@ public class StageEndedPanel : MyPanel<StageEndedPanelElement, StageEndedPanelEl
     private IEnumerator FillObjectiveBarsCo(StageObjectiveType key, int value, float fillAmount, StageObjectivesProgress stageObjectives, bool passedLevel, bool isAlive, int currentStage, int totalLevelStars)
     {
         // barFillMaxAmount only grows as coroutines start; the fill sound plays for a bar only if
-        // no earlier bar was longer, and stops when that bar ends.
+        // no earlier bar was longer, and stops when that bar ends, even if a later bar is longer.
         if (fillAmount > barFillMaxAmount)
         {
             barFillMaxAmount = fillAmount;
@@ -235,7 +235,7 @@ public class StageEndedPanel : MyPanel<StageEndedPanelElement, StageEndedPanelEl
             yield return new WaitForFixedUpdate();
         }
 
-        if (barFillMaxAmount == fillAmount && audioFill != null)
+        if (audioFill != null)
         {
             audioFill.Stop();
         }

@@ -24,11 +24,11 @@ public class TranslateScript : MonoBehaviour {
         axisNormalised = axis.normalized;
 
         // The particle simulation space enum is reused only as a World or Local switch; for Local
-        // the axis is turned into this object's frame.
+        // the axis is turned into this object's frame, in its parent's space like localPosition.
         if (simulationSpace == ParticleSystemSimulationSpace.World) {
             movePoint = transform.localPosition + (axisNormalised * backAndForthDistance);
         } else {
-            Vector3 localSpaceNormalised = transform.TransformVector(axisNormalised).normalized;
+            Vector3 localSpaceNormalised = transform.localRotation * axisNormalised;
             movePoint = transform.localPosition + (localSpaceNormalised * backAndForthDistance);
         }
         StartCoroutine(TranslateCo());

@@ -61,6 +61,16 @@ public class HazardTests : GameTest
             Run("wait 0.05");
         }
         Assert.True(fromLeft && fromRight);
+
+        // Rockets in flight when the stage is left hand back their jet sounds at once, and their
+        // timeouts don't go off later on the level select.
+        int lent = FindAll<Rocket>().Sum(r => r.GetComponentsInChildren<AudioSource>().Length);
+        int kept = SoundManager.instance.GetComponentsInChildren<AudioSource>(true).Length;
+        Run("click B_PAUSE", "click B_EXIT");
+        Assert.True(lent > 0);
+        Assert.Equal(kept + lent, SoundManager.instance.GetComponentsInChildren<AudioSource>(true).Length);
+        Transform explosions = PoolController.instance.transform.Find(Prefabs.RocketExplosion.name + "Parent");
+        Assert.False(RunUntil(() => explosions.Cast<Transform>().Any(e => e.gameObject.activeSelf), 11));
     }
 
     [Fact]
@@ -93,6 +103,17 @@ public class HazardTests : GameTest
         Assert.True(ship.IsAlive());
 
         Hit(ship, 10f);
+        Run("wait 0.1");
+        Assert.False(ship.IsAlive());
+        Assert.True(Shown<StageEndedPanel>());
+    }
+
+    [Fact]
+    public void AHitBeyondTheShieldAndHealthLosesTheStage()
+    {
+        PlayStage();
+        SpaceshipController ship = GameController.instance.GetSpaceshipController();
+        Hit(ship, ship.shield + ship.maxHealth + 1f);
         Run("wait 0.1");
         Assert.False(ship.IsAlive());
         Assert.True(Shown<StageEndedPanel>());
@@ -153,6 +174,33 @@ public class HazardTests : GameTest
     }
 
     [Fact]
+    public void FiguresDropAnIdleOrACrouchWhenBeamedAndTheAlarmWhenCalm()
+    {
+        PlayStage();
+        SpacemanAI idler = GameController.instance.GetSpacemanAis()[0], croucher = GameController.instance.GetSpacemanAis()[1];
+        Animator crouchPose = croucher.GetComponent<Animator>();
+        SpacemanStageAttributes dumb = new SpacemanStageAttributes();
+        dumb.chanceToCrouchWhenDumb = 1f;
+        croucher.SetAttributes(dumb);
+        croucher.state = SpacemanState.BeingDumb;
+        idler.state = SpacemanState.Idling;
+        idler.GettingBeamed();
+        Assert.True(RunUntil(() => crouchPose.GetBool("Crouching"), 5));
+        croucher.GettingBeamed();
+        Run("wait 6");
+        Assert.Equal(SpacemanState.BeingBeamed, idler.state);
+        Assert.Equal(SpacemanState.BeingBeamed, croucher.state);
+        Assert.False(crouchPose.GetBool("Crouching"));
+
+        // A figure alerting others calms down once the saucer is far, and stops waving.
+        SpacemanAI alerter = GameController.instance.GetSpacemanAis()[2];
+        alerter.state = SpacemanState.AlertingOthers;
+        Assert.True(alerter.GetComponent<Animator>().GetBool("AlertingOthers"));
+        Assert.True(RunUntil(() => alerter.state == SpacemanState.Patrolling, 30));
+        Assert.False(alerter.GetComponent<Animator>().GetBool("AlertingOthers"));
+    }
+
+    [Fact]
     public void AlertedRollFollowsTheFigureChances()
     {
         PlayStage();
@@ -193,6 +241,17 @@ public class HazardTests : GameTest
         Assert.Null(game.GetClosestUnmanedControlTower(left));
         stageTower.SpacemanDied();
         Assert.Same(stageTower, game.GetClosestUnmanedControlTower(left));
+
+        // A fighter captured on its way to the gun that it took frees it.
+        SpacemanAI fighter = game.GetSpacemanAis()[0];
+        SpacemanStageAttributes attributes = new SpacemanStageAttributes();
+        attributes.chanceToEnterAAGunWhenFighting = 1f;
+        fighter.SetAttributes(attributes);
+        fighter.state = SpacemanState.Fighting;
+        Assert.Null(game.GetClosestUnmanedAALaser(right));
+        fighter.GettingBeamed();
+        fighter.DestroyObject();
+        Assert.Same(stageGun, game.GetClosestUnmanedAALaser(right));
     }
 
     [Fact]

@@ -37,6 +37,9 @@ public class SceneTests : GameTest
             Assert.False(parts[i].GetComponent<Renderer>().enabled);
         }
         Assert.Same(mesh, prop.GetComponent<MeshCollider>().sharedMesh);
+        // Combined again, the object's own mesh is left out.
+        Run("menu Combine");
+        Assert.Equal(15, prop.GetComponent<MeshFilter>().mesh.vertices.Length);
         string asset = System.IO.Path.GetFullPath("Assets/Prop_Machinery.asset");
         if (command == "Combine and Save")
         {

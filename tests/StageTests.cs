@@ -45,6 +45,7 @@ public class StageTests : GameTest
         // The saucer hovers in; the timer runs and the tilt hint shows until the first touch.
         Run("wait 2");
         Assert.Equal(new Vector3(0f, 12f, 0f), Ship.transform.position);
+        Assert.Contains(SoundManager.instance.GetComponents<AudioSource>(), s => s.clip == Sounds.ABDUCTOR_grey_theme && s.isPlaying);
         Assert.InRange(int.Parse(HudText("T_LEVEL_TIMER")), 57, 59);
         Assert.NotEmpty(Game.GetSpacemanAis());
         Assert.True(Hud("I_TILT_CONTROLS").activeSelf);

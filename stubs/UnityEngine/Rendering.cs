@@ -180,6 +180,7 @@ public class Animator : Behaviour
     public string currentState { get; private set; }
 
     public void SetBool(string name, bool value) { m_params[name] = value; }
+    public bool GetBool(string name) { object value; return m_params.TryGetValue(name, out value) && (bool)value; }
     public void SetFloat(string name, float value) { m_params[name] = value; }
     public void Play(string stateName) { currentState = stateName; }
 }
