@@ -27,7 +27,7 @@ public class BunkerSpawner : MonoBehaviour
     {
         GameObject prefab = spacemanAttribute.spacemanType == SpacemanType.Spaceman ? Prefabs.Spaceman : Prefabs.Earthman;
         // Figures face the spawn point's forward direction.
-        GameObject g = (GameObject)GameObject.Instantiate(prefab, spawnPosition.position, Quaternion.LookRotation(spawnPosition.forward));
+        GameObject g = GameObject.Instantiate(prefab, spawnPosition.position, Quaternion.LookRotation(spawnPosition.forward));
 		SpacemanAI spaceman = g.GetComponent<SpacemanAI>();
 
 		spaceman.SetAttributes(spacemanAttribute);

@@ -788,7 +788,7 @@ public class GameController : Singleton<GameController>
         spawnPos.y += skyObjectDistanceFromEdge;
         spawnPos.z = spaceshipController.transform.position.z;
 
-        GameObject skyObjectToSpawn = Instantiate(Prefabs.SkyObjects[UnityEngine.Random.Range(0, 2)], spawnPos, Quaternion.identity) as GameObject;
+        GameObject skyObjectToSpawn = Instantiate(Prefabs.SkyObjects[UnityEngine.Random.Range(0, 2)], spawnPos, Quaternion.identity);
         SkyObject so = skyObjectToSpawn.GetComponent<SkyObject>();
 
         Vector3 spaceshipPosVariance = Vector3.right * UnityEngine.Random.Range(0f, 5f);
@@ -828,7 +828,7 @@ public class GameController : Singleton<GameController>
         spawnPos.y = spaceshipController.transform.position.y;
         spawnPos.z = spaceshipController.transform.position.z;
 
-        GameObject obj = Instantiate(Prefabs.RocketFromSky, spawnPos, Quaternion.identity) as GameObject;
+        GameObject obj = Instantiate(Prefabs.RocketFromSky, spawnPos, Quaternion.identity);
         SkyObject so = obj.GetComponent<SkyObject>();
 
         obj.transform.LookAt(spaceshipController.transform.position);
@@ -887,7 +887,7 @@ public class GameController : Singleton<GameController>
             obj = Prefabs.Satellite;
         }
 
-        GameObject objToSpawn = Instantiate(obj, spawnPos, Quaternion.identity) as GameObject;
+        GameObject objToSpawn = Instantiate(obj, spawnPos, Quaternion.identity);
         SkyObject so = objToSpawn.GetComponent<SkyObject>();
 
         objToSpawn.transform.position += Vector3.up * UnityEngine.Random.Range(-5, 5);
@@ -903,7 +903,7 @@ public class GameController : Singleton<GameController>
 
     private void SpawnSpaceship()
     {
-        GameObject spaceship = Instantiate(Prefabs.Spaceship, new Vector3(stageData.shipXPosition, 40f, Prefabs.Spaceship.transform.position.z), Quaternion.identity) as GameObject;
+        GameObject spaceship = Instantiate(Prefabs.Spaceship, new Vector3(stageData.shipXPosition, 40f, Prefabs.Spaceship.transform.position.z), Quaternion.identity);
 
         spaceshipController = spaceship.GetComponent<SpaceshipController>();
         cameraController = Camera.main.GetComponent<CameraController>();
