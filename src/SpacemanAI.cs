@@ -532,24 +532,21 @@ public abstract class SpacemanAI : MonoBehaviour, BeamableObject {
 	}
 	
 	private void ManAALaser (AALaser laser) {
-		AALaser aaLaser = laser;
-		// The callback captures a local copy, and records the laser as current once the character
-		// arrives.
-		RunToDestination(aaLaser.transform.position, delegate {
-			aaLaser.Manned(this);
+		// The callback records the laser as current once the character arrives.
+		RunToDestination(laser.transform.position, delegate {
+			laser.Manned(this);
 			movespeed = 0;
 			animator.SetBool("MannedAALaser", true);
-			currentAALaser = aaLaser;
+			currentAALaser = laser;
 		});
 	}
 	
 	private void ManControlTower (RocketControlTower controlTower) {
-		RocketControlTower controlTowerLocal = controlTower;
-		RunToDestination(controlTowerLocal.transform.position, delegate {
-			controlTowerLocal.Manned(this);
+		RunToDestination(controlTower.transform.position, delegate {
+			controlTower.Manned(this);
 			movespeed = 0;
 			animator.SetBool("MannedControlTower", true);
-			currentControlTower = controlTowerLocal;
+			currentControlTower = controlTower;
 		});
 	}
 	
@@ -631,20 +628,18 @@ public abstract class SpacemanAI : MonoBehaviour, BeamableObject {
 		AALaser closestAALaser = Singleton<GameController>.instance.GetClosestUnmanedAALaser(myTransform.position);
 		RocketControlTower closestControlTower = Singleton<GameController>.instance.GetClosestUnmanedControlTower(myTransform.position);
 		if(closestAALaser != null) {
-			AALaser closestAALocal = closestAALaser;
-			closestAALocal.BeingManned(this);
-			currentAALaser = closestAALocal;
-			Vector3 destination = new Vector3(closestAALocal.transform.position.x, myTransform.position.y, myTransform.position.z);
+			closestAALaser.BeingManned(this);
+			currentAALaser = closestAALaser;
+			Vector3 destination = new Vector3(closestAALaser.transform.position.x, myTransform.position.y, myTransform.position.z);
 			RunToDestination(destination, delegate {
-				ManAALaser(closestAALocal);
+				ManAALaser(closestAALaser);
 			});
 		} else if (closestControlTower != null) {
-			RocketControlTower closestTowerLocal = closestControlTower;
-			closestTowerLocal.BeingManned(this);
-			currentControlTower = closestTowerLocal;
-			Vector3 destination = new Vector3(closestTowerLocal.transform.position.x, myTransform.position.y, myTransform.position.z);
+			closestControlTower.BeingManned(this);
+			currentControlTower = closestControlTower;
+			Vector3 destination = new Vector3(closestControlTower.transform.position.x, myTransform.position.y, myTransform.position.z);
 			RunToDestination(destination, delegate {
-				ManControlTower(closestTowerLocal);
+				ManControlTower(closestControlTower);
 			});
 		} else {
 			// With nothing free, half the time Fighting is entered again, which rerolls, and half
@@ -660,20 +655,18 @@ public abstract class SpacemanAI : MonoBehaviour, BeamableObject {
 		RocketControlTower closestControlTower = Singleton<GameController>.instance.GetClosestUnmanedControlTower(myTransform.position);
 		AALaser closestAALaser = Singleton<GameController>.instance.GetClosestUnmanedAALaser(myTransform.position);
 		if(closestControlTower != null) {
-			RocketControlTower closestTowerLocal = closestControlTower;
-			closestTowerLocal.BeingManned(this);
-			currentControlTower = closestTowerLocal;
-			Vector3 destination = new Vector3(closestTowerLocal.transform.position.x, myTransform.position.y, myTransform.position.z);
+			closestControlTower.BeingManned(this);
+			currentControlTower = closestControlTower;
+			Vector3 destination = new Vector3(closestControlTower.transform.position.x, myTransform.position.y, myTransform.position.z);
 			RunToDestination(destination, delegate {
-				ManControlTower(closestTowerLocal);
+				ManControlTower(closestControlTower);
 			});
 		} else if (closestAALaser != null) {
-			AALaser closestAALocal = closestAALaser;
-			closestAALocal.BeingManned(this);
-			currentAALaser = closestAALocal;
-			Vector3 destination = new Vector3(closestAALocal.transform.position.x, myTransform.position.y, myTransform.position.z);
+			closestAALaser.BeingManned(this);
+			currentAALaser = closestAALaser;
+			Vector3 destination = new Vector3(closestAALaser.transform.position.x, myTransform.position.y, myTransform.position.z);
 			RunToDestination(destination, delegate {
-				ManAALaser(closestAALocal);
+				ManAALaser(closestAALaser);
 			});
 		} else {
 			state = Random.value < 0.5f ? SpacemanState.Fighting : SpacemanState.Alerted;
