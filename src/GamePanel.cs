@@ -325,8 +325,8 @@ public class GamePanel : MyPanel <GamePanelElement, GamePanelElementEnum> {
 					// collected count use the collected icon. For example, a target of 3 with 1
 					// collected gives one collected icon and two empty ones.
 					child.gameObject.SetActive((i < stageObjectivesProgress.GetObjectiveStarLevelTarget(1, StageObjectiveType.MiscObject)));
-					Image teamImage = child.gameObject.GetComponent<Image>();
-					teamImage.SetImage(i < pair.Value ? Textures.MiscObjectCollectedIcon : Textures.MiscObjectIcon);
+					Image slotImage = child.gameObject.GetComponent<Image>();
+					slotImage.SetImage(i < pair.Value ? Textures.MiscObjectCollectedIcon : Textures.MiscObjectIcon);
 					i++;
 				}
 				break;

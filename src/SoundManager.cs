@@ -248,21 +248,21 @@ public class SoundManager : Singleton<SoundManager> {
 	}
 
 	public AudioSource Play3DRandomPitch(AudioClip clip, Vector3 position, float minPitch, float maxPitch, float volume = 1) {
-		var temp = Play3D (clip, position, volume);
+		var source = Play3D (clip, position, volume);
 
-		if (temp != null)
-			temp.pitch = Random.Range (minPitch, maxPitch);
+		if (source != null)
+			source.pitch = Random.Range (minPitch, maxPitch);
 
-		return temp;
+		return source;
 	}
 
 	public AudioSource Play2DRandomPitch(AudioClip clip, float minPitch, float maxPitch, float volume = 1) {
-		var temp = Play2D (clip, volume);
+		var source = Play2D (clip, volume);
 
-		if (temp != null)
-			temp.pitch = Random.Range (minPitch, maxPitch);
+		if (source != null)
+			source.pitch = Random.Range (minPitch, maxPitch);
 
-		return temp;
+		return source;
 	}
 
 	public void SetAudioSourceParent (AudioSource source) {
@@ -362,9 +362,9 @@ public class SoundManager : Singleton<SoundManager> {
 		List<AudioSource> list = new List<AudioSource> ();
 
 		for (int i = 0; i < instances; i++) {
-			var temp = new GameObject (clip.name + "Source");
-			temp.transform.SetParent (transform);
-			AudioSource source = temp.AddComponent<AudioSource> ();
+			var sourceObject = new GameObject (clip.name + "Source");
+			sourceObject.transform.SetParent (transform);
+			AudioSource source = sourceObject.AddComponent<AudioSource> ();
 			source.clip = clip;
 			source.spatialBlend = 1f;
 			source.playOnAwake = false;      
@@ -413,10 +413,10 @@ public class SoundManager : Singleton<SoundManager> {
 
 		Debug.Log ("Added new audio source becuase it ran out of instances: " + clipName);
 		// Parented to this manager like the pooled ones, so it outlives a stage load while in the pool.
-		var temp = new GameObject ();
-		temp.transform.SetParent (transform);
-		temp.transform.position = position;
-		var newSource = temp.AddComponent<AudioSource> ();
+		var sourceObject = new GameObject ();
+		sourceObject.transform.SetParent (transform);
+		sourceObject.transform.position = position;
+		var newSource = sourceObject.AddComponent<AudioSource> ();
 		newSource.volume = volume;
 		newSource.clip = pool [clipName] [0].clip;
 		newSource.spatialBlend = 1f;
