@@ -120,7 +120,7 @@ public class GameController : Singleton<GameController>
 
         for (int i = 0; i < bunkerSpawners.Count; i++)
         {
-            Vector3 bunkerEntrancePos = bunkerSpawners[i].spawnPosition.position + bunkerSpawners[i].spawnPosition.forward * 5f;
+            Vector3 bunkerEntrancePos = bunkerSpawners[i].spawnPosition.position + bunkerSpawners[i].spawnPosition.forward * BunkerSpawner.RADIUS_TO_FRONT_DOOR;
             float dist = Vector3.Distance(spacemanPosition, bunkerEntrancePos);
 
             if (dist < closestBunkerDistance)
@@ -136,7 +136,7 @@ public class GameController : Singleton<GameController>
     public Vector3 GetRandomBunkerPositionAngled()
     {
         int randomBunker = UnityEngine.Random.Range(0, bunkerSpawners.Count);
-        return bunkerSpawners[randomBunker].spawnPosition.position + bunkerSpawners[randomBunker].spawnPosition.forward * 5f;
+        return bunkerSpawners[randomBunker].spawnPosition.position + bunkerSpawners[randomBunker].spawnPosition.forward * BunkerSpawner.RADIUS_TO_FRONT_DOOR;
     }
 
     public AALaser GetClosestUnmanedAALaser(Vector3 spacemanPosition)
@@ -821,9 +821,9 @@ public class GameController : Singleton<GameController>
     {
         bool right = UnityEngine.Random.value < 0.5f;
 
-        Vector3 spawnPos = right ? Camera.main.ScreenToWorldPoint(new Vector3(0, 0, 0)) - Vector3.right * 40
+        Vector3 spawnPos = right ? Camera.main.ScreenToWorldPoint(new Vector3(0, 0, 0)) - Vector3.right * skyObjectDistanceFromEdge
                 :
-                                   Camera.main.ScreenToWorldPoint(new Vector3(1, 0, 0)) + Vector3.right * 40;
+                                   Camera.main.ScreenToWorldPoint(new Vector3(1, 0, 0)) + Vector3.right * skyObjectDistanceFromEdge;
 
         spawnPos.y = spaceshipController.transform.position.y;
         spawnPos.z = spaceshipController.transform.position.z;
@@ -863,9 +863,9 @@ public class GameController : Singleton<GameController>
     {
         bool right = UnityEngine.Random.value < 0.5f;
 
-        Vector3 spawnPos = right ? Camera.main.ScreenToWorldPoint(new Vector3(0, 0, 0)) - Vector3.right * 40
+        Vector3 spawnPos = right ? Camera.main.ScreenToWorldPoint(new Vector3(0, 0, 0)) - Vector3.right * skyObjectDistanceFromEdge
                 :
-                                   Camera.main.ScreenToWorldPoint(new Vector3(1, 0, 0)) + Vector3.right * 40;
+                                   Camera.main.ScreenToWorldPoint(new Vector3(1, 0, 0)) + Vector3.right * skyObjectDistanceFromEdge;
 
         spawnPos.y = spaceshipController.transform.position.y;
         spawnPos.z = spaceshipController.transform.position.z;

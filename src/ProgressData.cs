@@ -106,7 +106,7 @@ public class ProgressData
         }
 
         // Check if we can unlock more levels
-        if (GetTotalLevelStars(level) >= GameController.NUMBER_STARS_TO_ADVANCE_TO_NEXT_LEVEL && IsStageUnlocked(level, 9))
+        if (GetTotalLevelStars(level) >= GameController.NUMBER_STARS_TO_ADVANCE_TO_NEXT_LEVEL && IsStageUnlocked(level, GameController.NUMBER_OF_STAGES_PER_LEVEL - 1))
         {
             UnlockNextLevel(level);
         }
