@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Hazards, the figures' behaviour and the stage props (jobs 8, 9 and 16).</summary>
+/// <summary>Hazards, the figures' behaviour and the stage props.</summary>
 public class HazardTests : GameTest
 {
     [Fact]

@@ -5,7 +5,7 @@ using UnityEngine.Advertisements;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Stage end, pause, ads and saved progress (jobs 10 to 13).</summary>
+/// <summary>Stage end, pause, ads and saved progress.</summary>
 public class StageEndTests : GameTest
 {
     static StageEndedPanel EndPanel { get { return UI.instance.GetPanel<StageEndedPanel>(); } }

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 using Goal = StageObjectiveType;
 
-/// <summary>Playing a stage (job 4), flying and beaming (job 6), power-ups (job 7), and the rules under them.</summary>
+/// <summary>Playing a stage, flying and beaming, power-ups, and the rules under them.</summary>
 public class StageTests : GameTest
 {
     [Fact]
